@@ -25,13 +25,13 @@ namespace _7th_Dragon_DAT_Builder
             StreamReader inReader = new StreamReader(File.Open(inFile, FileMode.Open));
             BinaryReader refReader = new BinaryReader(File.Open(refFile, FileMode.Open), Encoding.Unicode);
 
-            uint fileLength = refReader.ReadUInt32();
+            uint headerSize = refReader.ReadUInt32();
             uint offsetDataSize = refReader.ReadUInt32();
             uint entryTableSize = refReader.ReadUInt32();
 
             using (BinaryWriter outWriter = new BinaryWriter(File.Open(outFile, FileMode.Create), Encoding.Unicode))
             {
-                outWriter.Write(fileLength);
+                outWriter.Write(headerSize);
                 outWriter.Write(offsetDataSize);
                 outWriter.Write(entryTableSize);
                 outWriter.Write(refReader.ReadBytes(4));
@@ -54,7 +54,7 @@ namespace _7th_Dragon_DAT_Builder
                     outWriter.Write(currentOffset);
                 }
 
-                refReader.ReadBytes((int)(offsetDataSize - fileLength) - 4);
+                refReader.ReadBytes((int)(offsetDataSize - headerSize) - 4);
                 outWriter.Write(refReader.ReadBytes((int)(entryTableSize - offsetDataSize)));
 
                 // Write modified lines
