@@ -60,7 +60,7 @@ namespace _7th_Dragon_DAT_Builder
                 // Write modified lines
                 for (int i = 0; i < fileData.Count; i++)
                 {
-                    outWriter.Write(System.Text.Encoding.Unicode.GetBytes(fileData[i]));
+                    outWriter.Write(Encoding.Unicode.GetBytes(fileData[i]));
                 }
             }
         }
